@@ -1,0 +1,42 @@
+using System;
+using System.Windows.Forms;
+using Talvifen.IdentityGuard.Shared.Extensions;
+using Talvifen.IdentityGuard.Shared.Unmanaged;
+
+namespace Talvifen.IdentityGuard.Shared.Controls {
+
+    public partial class CoreLabel : Control {
+
+        public CoreLabel() {
+
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// OnPaint draws the text itself, so any text change has to force a repaint.
+        /// </summary>
+        protected override void OnTextChanged(EventArgs e) {
+            //force re-draw
+            Invalidate();
+            base.OnTextChanged(e);
+        }
+
+        protected override void OnPaint(PaintEventArgs e) {
+            //grab the raw device context from the native area, and paint directly to allow true alpha blending
+            var hdc = e.Graphics.GetHdc();
+            int options = 0x10; // DT_WORDBREAK
+            CoreDll.Rect rect = new CoreDll.Rect(ClientRectangle);
+
+            CoreDll.SetBkColor(hdc, BackColor.ToWin32());
+            
+            CoreDll.SetTextColor(hdc, ForeColor.ToWin32());
+            var oldFont = CoreDll.SelectObject(hdc, this.Font.ToHfont());
+
+            CoreDll.DrawText(hdc, this.Text, Text.Length, ref rect, options);
+            
+            // The previous font is selected back into the device context before it is released.
+            CoreDll.SelectObject(hdc, oldFont);
+            e.Graphics.ReleaseHdc(hdc);
+        }
+    }
+}

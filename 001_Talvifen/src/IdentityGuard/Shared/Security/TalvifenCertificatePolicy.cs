@@ -1,0 +1,60 @@
+using System;
+using System.Globalization;
+using System.Net;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+
+namespace Talvifen.IdentityGuard.Shared.Security
+{
+    /// <summary>
+    /// Accepts a certificate only if the platform reports no problem, the current time falls within
+    /// its validity period, and its subject contains CN= followed by the request host.
+    /// </summary>
+    public sealed class TalvifenCertificatePolicy : ICertificatePolicy
+    {
+        public bool CheckValidationResult(ServicePoint servicePoint, X509Certificate certificate, WebRequest request, int certificateProblem)
+        {
+            try
+            {
+                // Any nonzero problem code rejects the certificate at once, before it is parsed.
+                if (certificateProblem != 0)
+                {
+                    return false;
+                }
+
+                byte[] certificateData = certificate.GetRawCertData();
+                X509Certificate x509Cert = new X509Certificate(certificateData);
+
+                CultureInfo culture = CultureInfo.CurrentCulture;
+
+                if (DateTime.Now > DateTime.Parse(x509Cert.GetExpirationDateString(), culture))
+                {
+                    return false;
+                }
+
+                if (DateTime.Now < DateTime.Parse(x509Cert.GetEffectiveDateString(), culture))
+                {
+                    return false;
+                }
+
+                string certificateName = x509Cert.GetName();
+                string serverName = request.RequestUri.Host;
+
+                bool foundCn = certificateName.Contains("CN=" + serverName);
+
+                return foundCn;
+
+            }
+            catch (ArgumentException)
+            {
+                // Argument and cryptographic errors while reading the certificate reject it
+                // instead of reaching the caller.
+                return false;
+            }
+            catch (CryptographicException)
+            {
+                return false;
+            }
+        }
+    }
+}
