@@ -10,7 +10,7 @@ namespace Talvifen.IdentityGuard.Shared.Controls
     /// </summary>
     public class PinField : UserControl
     {
-        private Graphics _graphics;
+        private System.Drawing.Graphics _graphics;
         private bool _isFilled;
         private IContainer components;
 

@@ -4,7 +4,6 @@ using System;
 using Talvifen.IdentityGuard.Shared.Screens.Base;
 using System.Drawing;
 using Talvifen.IdentityGuard.Shared.Graphics;
-using Talvifen.IdentityGuard.Shared.Logger;
 using Talvifen.IdentityGuard.Shared.Controls;
 using Microsoft.WindowsCE.Forms;
 using Talvifen.IdentityGuard.Shared;

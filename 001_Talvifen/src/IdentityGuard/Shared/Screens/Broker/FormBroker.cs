@@ -5,7 +5,6 @@ using System.Drawing;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
-using Talvifen.IdentityGuard.Shared.Common;
 using Talvifen.IdentityGuard.Shared.Configuration;
 using Talvifen.IdentityGuard.Shared.Controls;
 using Talvifen.IdentityGuard.Shared.Controls.Events;
