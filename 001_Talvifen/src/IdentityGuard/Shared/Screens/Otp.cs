@@ -27,6 +27,9 @@ namespace Talvifen.IdentityGuard.Shared.Screens
             _flipClock = new FlipClock { Location = new Point(0, _logoPanel.Height) };
             Controls.Add(_logoPanel);
             Controls.Add(_flipClock);
+            // The flip clock must have a code before its first paint: the placeholder until an
+            // identity's code arrives.
+            UpdateOtp("00000000", FlipClock.OTP_TIME_INTERVAL, false);
             if (identity != null)
             {
                 UpdateIdentity(identity);

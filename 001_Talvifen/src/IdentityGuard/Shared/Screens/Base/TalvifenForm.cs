@@ -15,7 +15,12 @@ namespace Talvifen.IdentityGuard.Shared.Screens.Base
         public TalvifenForm()
         {
             SoftKeyboard = new InputPanel();
+        }
+
+        protected override void OnLoad(EventArgs e)
+        {
             Bounds = Screen.PrimaryScreen.WorkingArea;
+            base.OnLoad(e);
         }
 
         /// <summary>
