@@ -175,6 +175,9 @@ namespace Talvifen.IdentityGuard.Shared.Controls
         protected override void OnResize(System.EventArgs e)
         {
             base.OnResize(e);
+            // Under Mono a Graphics from CreateGraphics keeps the size the control had when it was
+            // made, so it is made again for the new size.
+            _graphics = CreateGraphics();
             InitializeAssets();
         }
 

@@ -30,7 +30,7 @@ namespace Talvifen.IdentityGuard.Shared.Controls
         public bool IsSelected { get; private set; }
         public bool IsDefault { get; private set; }
         
-        private readonly System.Drawing.Graphics _graphics;
+        private System.Drawing.Graphics _graphics;
 
         public IdentityListItem()
         {
@@ -68,6 +68,9 @@ namespace Talvifen.IdentityGuard.Shared.Controls
 
         protected override void OnPaint(PaintEventArgs e)
         {
+            // Under Mono a Graphics from CreateGraphics keeps the size the control had when it was
+            // made, so painting goes through the paint event's.
+            _graphics = e.Graphics;
             var set = DimensionSet.Current;
             DrawIdentity(set);
             DrawDefaultText(set);

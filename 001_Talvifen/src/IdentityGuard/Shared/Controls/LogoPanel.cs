@@ -7,7 +7,7 @@ namespace Talvifen.IdentityGuard.Shared.Controls
 {
     public class LogoPanel : Control, IPrePaint
     {
-        private readonly System.Drawing.Graphics _graphics;
+        private System.Drawing.Graphics _graphics;
 
         private AlphaPictureBox _panel;
         private AlphaPictureBox _logo;
@@ -48,6 +48,9 @@ namespace Talvifen.IdentityGuard.Shared.Controls
         protected override void OnPaint(PaintEventArgs e)
         {
             base.OnPaint(e);
+            // Under Mono a Graphics from CreateGraphics keeps the size the control had when it was
+            // made, so painting goes through the paint event's.
+            _graphics = e.Graphics;
 
             _panel.Image = App.Context.ImageFactory.GetLogoPanel();
             _panel.DrawImage(_graphics);

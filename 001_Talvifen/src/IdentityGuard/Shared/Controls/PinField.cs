@@ -39,6 +39,9 @@ namespace Talvifen.IdentityGuard.Shared.Controls
         protected override void OnPaint(PaintEventArgs e)
         {
             base.OnPaint(e);
+            // Under Mono a Graphics from CreateGraphics keeps the size the control had when it was
+            // made, so painting goes through the paint event's.
+            _graphics = e.Graphics;
 
             var p = new Pen(Color.Black);
             Brush bkbrush = new SolidBrush(Color.Black);
