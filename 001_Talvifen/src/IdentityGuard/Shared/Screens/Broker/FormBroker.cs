@@ -2044,6 +2044,8 @@ namespace Talvifen.IdentityGuard.Shared.Screens.Broker
                 var i1 = i;
                 ((Identity) _identityList.Items[i].Tag).Position = max - i1 - 1;
             }
+            // The saved list follows the positions, so the next start shows the same order.
+            App.Context.State.Identities.Sort((a, b) => a.Position.CompareTo(b.Position));
             ThreadPool.QueueUserWorkItem(r=>{App.Context.SaveState();});
         }
 
