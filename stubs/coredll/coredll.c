@@ -182,11 +182,6 @@ static int dc(void *hdc)
     return i;
 }
 
-void *GetDC(void *hWnd)
-{
-    return NULL; /* no window DCs here; the project draws on Graphics.GetHdc() */
-}
-
 void *SelectObject(void *hdc, void *font)
 {
     int i = dc(hdc);
@@ -265,7 +260,7 @@ void *GetActiveWindow(void)
 typedef struct event {
     pthread_mutex_t lock;
     pthread_cond_t cond;
-    int manual, signaled, refs;
+    int manual, signaled;
     char *name;
     struct event *next;
 } event;
@@ -280,7 +275,6 @@ void *CreateEvent(void *attributes, int manualReset, int initialState, const cha
     while (e && !(name && strcmp(e->name, name) == 0))
         e = e->next;
     if (e) {
-        e->refs++;
         pthread_mutex_unlock(&namedLock);
         errno = ERROR_ALREADY_EXISTS;
         return e;
@@ -288,7 +282,7 @@ void *CreateEvent(void *attributes, int manualReset, int initialState, const cha
     e = calloc(1, sizeof *e);
     pthread_mutex_init(&e->lock, NULL);
     pthread_cond_init(&e->cond, NULL);
-    e->manual = manualReset, e->signaled = initialState, e->refs = 1;
+    e->manual = manualReset, e->signaled = initialState;
     if (name)
         e->name = strdup(name), e->next = named, named = e;
     pthread_mutex_unlock(&namedLock);
@@ -314,22 +308,4 @@ int WaitForSingleObject(event *e, int milliseconds)
         e->signaled = 0;
     pthread_mutex_unlock(&e->lock);
     return timedOut ? WAIT_TIMEOUT : 0;
-}
-
-int CloseHandle(event *e)
-{
-    pthread_mutex_lock(&namedLock);
-    if (--e->refs == 0) {
-        event **p = &named;
-        while (*p && *p != e)
-            p = &(*p)->next;
-        if (*p)
-            *p = e->next;
-        pthread_mutex_destroy(&e->lock);
-        pthread_cond_destroy(&e->cond);
-        free(e->name);
-        free(e);
-    }
-    pthread_mutex_unlock(&namedLock);
-    return 1;
 }
