@@ -63,11 +63,11 @@ namespace Talvifen.IdentityGuard.ProgramTests
             OtpSecret = System.Text.Encoding.ASCII.GetBytes("12345678901234567890123456789012")
         };
 
-        /// <summary>One identity that requires the PIN 2580.</summary>
+        /// <summary>One identity, the default, that requires the PIN 2580.</summary>
         public static UserState LockedState(bool lockedOut) => new UserState
         {
             Identities = { ActivatedIdentity("Bank", 7, requirePin: true) },
-            PIN = 2580, IsLocked = true, IsLockedOut = lockedOut, PINAttempts = lockedOut ? 5 : 0
+            DefaultIdentityIdentifier = 7, PIN = 2580, IsLocked = true, IsLockedOut = lockedOut, PINAttempts = lockedOut ? 5 : 0
         };
 
         /// <summary>Fills in the add-identity screen, with no address, and presses Save.</summary>
@@ -78,6 +78,29 @@ namespace Talvifen.IdentityGuard.ProgramTests
             Find(addIdentity, "txtSerial").Text = Serial;
             Find(addIdentity, "txtCode").Text = code;
             Left.PerformClick();
+        }
+
+        /// <summary>
+        /// Types the text into the control that has the focus: each character's key goes down and
+        /// up as a message, and the message loop turns it into the character, as for a key press.
+        /// (SendKeys needs an active window, and Xvfb has no window manager to make one.)
+        /// </summary>
+        public void Type(string text)
+        {
+            var forms = typeof(Control).Assembly;
+            var msg = forms.GetType("System.Windows.Forms.Msg");
+            var post = forms.GetType("System.Windows.Forms.XplatUI").GetMethod("PostMessage", BindingFlags.NonPublic | BindingFlags.Static,
+                null, new[] { typeof(IntPtr), msg, typeof(IntPtr), typeof(IntPtr) }, null);
+            var focused = Descendants(Form).Single(c => c.Focused);
+            foreach (var key in text)
+            {
+                // WM_KEYDOWN, WM_KEYUP
+                foreach (var message in new[] { 0x100, 0x101 })
+                {
+                    post.Invoke(null, new object[] { focused.Handle, Enum.ToObject(msg, message), (IntPtr)key, IntPtr.Zero });
+                }
+                Application.DoEvents();
+            }
         }
 
         public void Restart()

@@ -69,7 +69,6 @@ namespace Talvifen.IdentityGuard.Shared.Screens
             this.txtPin.TabIndex = 0;
             this.txtPin.TabStop = false;
             this.txtPin.TextAlign = System.Windows.Forms.HorizontalAlignment.Center;
-            this.txtPin.Visible = false;
             // 
             // PinEntry
             // 

@@ -180,9 +180,10 @@ namespace Talvifen.IdentityGuard.Shared.Screens
         private void PerformLayout()
         {
             DimensionSet ds = DimensionSet.Current;
-            // txtPin stays hidden with zero height. It only collects key presses, and the PinField
-            // boxes show progress.
+            // txtPin has zero height and sits above the top edge, out of sight where a text box keeps
+            // a minimum height. It only collects key presses, and the PinField boxes show progress.
             txtPin.Height = 0;
+            txtPin.Top = -txtPin.Height;
 
             // The label takes 80% of the screen width with a 10% left margin; for example, a width
             // of 240 gives 192 pixels at x 24.

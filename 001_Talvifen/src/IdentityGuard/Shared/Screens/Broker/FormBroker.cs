@@ -1786,6 +1786,7 @@ namespace Talvifen.IdentityGuard.Shared.Screens.Broker
             App.Context.SaveState();
             _changePinChallenge = false;
             _changePinChanged = false;
+            _timedOutPinEntry = false;
             ShowNewPinEntry(App.Context.State.DefaultIdentity);
         }
 
@@ -1898,7 +1899,7 @@ namespace Talvifen.IdentityGuard.Shared.Screens.Broker
                 App.Context.State.PIN = 0;
                 App.Context.State.IsLocked = false;
                 App.Context.SaveState();
-                ShowSettings(false, false);
+                PopScreen();
             }
             else if (e.Identity != null)
             {
