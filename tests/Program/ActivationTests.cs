@@ -1,6 +1,11 @@
 using System;
+using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Text;
+using System.Windows.Forms;
+using Talvifen.IdentityGuard.Shared.Controls;
+using Talvifen.IdentityGuard.Shared.Graphics;
 using Talvifen.IdentityGuard.Shared.Screens;
 using Talvifen.Locale;
 using Talvifen.SoftToken;
@@ -57,6 +62,30 @@ namespace Talvifen.IdentityGuard.ProgramTests
                 var expected = OneTimePasswordAlgorithm.generateTOTP(OneTimePasswordAlgorithm.HMAC_ALG_SHA256,
                     Encoding.ASCII.GetBytes("12345678901234567890123456789012"), generated / 30, 8);
                 Assert.Equal(expected, program.Screen<Otp>().CurrentOtp);
+            }
+        }
+
+        [Fact]
+        public void FooterShowsItsCaptionOnScreenWhenTheProgramStartsOnASavedIdentity()
+        {
+            using (var program = new RunningProgram(RunningProgram.SavedState(7, RunningProgram.ActivatedIdentity("Bank", 7))))
+            {
+                // The caption is drawn in light text left of the footer's logo.
+                var footer = program.Screen<Footer>();
+                var caption = Rectangle.Intersect(Screen.PrimaryScreen.Bounds,
+                    footer.RectangleToScreen(new Rectangle(0, 0, footer.Width - DimensionSet.Current.TalvifenLogoWidth - 4, footer.Height)));
+                Assert.False(caption.IsEmpty);
+                using (var shot = new Bitmap(caption.Width, caption.Height))
+                using (var graphics = System.Drawing.Graphics.FromImage(shot))
+                {
+                    Func<bool> shown = () =>
+                    {
+                        graphics.CopyFromScreen(caption.Location, Point.Empty, caption.Size);
+                        return Enumerable.Range(0, shot.Width * shot.Height).Any(i => shot.GetPixel(i % shot.Width, i / shot.Width).GetBrightness() > 0.9f);
+                    };
+                    RunningProgram.WaitUntil(shown);
+                    Assert.True(shown());
+                }
             }
         }
 

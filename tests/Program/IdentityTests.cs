@@ -23,7 +23,7 @@ namespace Talvifen.IdentityGuard.ProgramTests
         }
 
         [Fact]
-        public void IdentityListSetsTheDefaultMovesAnIdentityUpAndDeletesAnotherAfterConfirmation()
+        public void IdentityListSetsTheDefaultMovesTheHighlightedIdentityAndDeletesItAfterConfirmation()
         {
             var saved = RunningProgram.SavedState(-1, RunningProgram.ActivatedIdentity("Alpha", 1),
                 RunningProgram.ActivatedIdentity("Beta", 2), RunningProgram.ActivatedIdentity("Gamma", 3));
@@ -37,22 +37,24 @@ namespace Talvifen.IdentityGuard.ProgramTests
                 program.Choose(program.Left, Resources.SetDefaultIdentityMenuItem);
                 Assert.True(gamma.IsDefault);
                 program.Choose(program.Left, Resources.MoveIdentityUpMenuItem);
-                Assert.Equal(new[] { "Alpha", "Gamma", "Beta" }, Rows(list));
+                program.Choose(program.Left, Resources.MoveIdentityUpMenuItem);
+                Assert.Equal(new[] { "Gamma", "Alpha", "Beta" }, Rows(list));
 
-                Select(program, "Alpha");
+                Select(program, "Beta");
+                program.Choose(program.Left, Resources.MoveIdentityUpMenuItem);
                 program.Choose(program.Left, Resources.DeleteIdentityMenuItem);
-                Assert.Equal(new[] { string.Format(Resources.DeleteIdentityMessage, "Alpha") }, program.Messages);
-                Assert.Equal(new[] { "Gamma", "Beta" }, Rows(list));
+                Assert.Equal(new[] { string.Format(Resources.DeleteIdentityMessage, "Beta") }, program.Messages);
+                Assert.Equal(new[] { "Gamma", "Alpha" }, Rows(list));
                 RunningProgram.WaitUntil(() => App.Context.LoadState()?.Identities.Count == 2);
                 var reloaded = App.Context.LoadState();
                 Assert.Equal(3, reloaded.DefaultIdentityIdentifier);
-                Assert.Equal(new[] { "Beta 1", "Gamma 0" }, reloaded.Identities.Select(i => i.Name + " " + i.Position).OrderBy(text => text));
+                Assert.Equal(new[] { "Alpha 1", "Gamma 0" }, reloaded.Identities.Select(i => i.Name + " " + i.Position).OrderBy(text => text));
 
                 // The next start opens the default identity's OTP, and its list keeps the order.
                 program.Restart();
                 Assert.True(program.Screen<Otp>().Visible);
                 program.Left.PerformClick();
-                Assert.Equal(new[] { "Gamma", "Beta" }, Rows(program.Screen<IdentityList>()));
+                Assert.Equal(new[] { "Gamma", "Alpha" }, Rows(program.Screen<IdentityList>()));
             }
         }
 
@@ -74,6 +76,12 @@ namespace Talvifen.IdentityGuard.ProgramTests
                 Assert.Equal("Work", program.Screen<IdentityListItem>().Name);
                 Assert.Equal("Work", App.Context.LoadState().Identities.Single().Name);
                 Assert.Empty(program.Messages);
+
+                // An emptied name keeps the one the identity has.
+                program.Choose(program.Left, Resources.EditIdentityMenuItem);
+                program.Find(editIdentity, "txtName").Text = "";
+                program.Left.PerformClick();
+                Assert.Equal("Work", App.Context.LoadState().Identities.Single().Name);
             }
         }
     }

@@ -17,7 +17,7 @@ namespace Talvifen.IdentityGuard.Shared.Controls
         public Footer()
         {
             Initialize();
-            // Created after Initialize, so painting always goes to this stored surface.
+            // Created after Initialize; OnPaint replaces it with the paint event's Graphics.
             _graphics = CreateGraphics();
         }
 
@@ -56,6 +56,9 @@ namespace Talvifen.IdentityGuard.Shared.Controls
         protected override void OnPaint(PaintEventArgs e)
         {
             base.OnPaint(e);
+            // Under Mono a Graphics from CreateGraphics keeps the size the control had when it was
+            // made, so painting goes through the paint event's.
+            _graphics = e.Graphics;
             _logo.DrawImage(_graphics);
             DimensionSet dimensions = DimensionSet.Current;
             DrawPoweredByText(dimensions, e);

@@ -156,6 +156,9 @@ namespace Talvifen.IdentityGuard.Shared.Controls
                         ReportIndex();
                     }
                 }
+                // Under Mono the row keeps its focus through the move, so Focus raises no GotFocus
+                // to move the selection with it.
+                SelectedIndex = _panel.Controls.IndexOf(item);
             }
         }
 

@@ -5,8 +5,8 @@ using Microsoft.WindowsCE.Forms;
 namespace Talvifen.IdentityGuard.Shared.Screens.Base
 {
     /// <summary>
-    /// Base of the program's forms. Like a device form it fills the screen's working area, and it
-    /// owns the soft keyboard.
+    /// Base of the program's forms. Like a device form it has no frame and fills the screen's
+    /// working area, and it owns the soft keyboard.
     /// </summary>
     public class TalvifenForm : Form
     {
@@ -14,6 +14,7 @@ namespace Talvifen.IdentityGuard.Shared.Screens.Base
 
         public TalvifenForm()
         {
+            FormBorderStyle = FormBorderStyle.None;
             SoftKeyboard = new InputPanel();
         }
 

@@ -180,16 +180,17 @@ namespace Talvifen.IdentityGuard.Shared.Screens.Broker
         }
 
         /// <summary>
-        /// The dock takes the window height minus the header and footer. Since the footer is 0 high
-        /// while hidden, the dock then takes that space.
+        /// The dock takes the window's client height minus the header and footer (on the device the
+        /// client is the whole window; under Mono the menu bar and frame are not). Since the footer
+        /// is 0 high while hidden, the dock then takes that space.
         /// </summary>
         protected override void OnResize(EventArgs e)
         {
             base.OnResize(e);
-            _globalPanel.Size = Size;
+            _globalPanel.Size = ClientSize;
             if (_dock != null)
             {
-                _dock.Size = new Size(Width, Height - _header.Height - _footer.Height);
+                _dock.Size = new Size(ClientSize.Width, ClientSize.Height - _header.Height - _footer.Height);
             }
         }
 
@@ -1660,8 +1661,8 @@ namespace Talvifen.IdentityGuard.Shared.Screens.Broker
         }
 
         /// <summary>
-        /// Copies only the fields held by the pending edit and keeps the old name when none is
-        /// pending. The pending edit is then cleared so later navigation does not prompt again.
+        /// Copies only the fields held by the pending edit and keeps the old name when the pending
+        /// one is empty. The pending edit is then cleared so later navigation does not prompt again.
         /// </summary>
         private void UpdateIdentity(Identity identity)
         {
@@ -1671,7 +1672,7 @@ namespace Talvifen.IdentityGuard.Shared.Screens.Broker
                 identity.StsUrl = pendingIdentity.StsUrl;
                 identity.Color = pendingIdentity.Color;
                 identity.Logo = pendingIdentity.Logo;
-                identity.Name = pendingIdentity.Name ?? identity.Name;
+                identity.Name = string.IsNullOrEmpty(pendingIdentity.Name) ? identity.Name : pendingIdentity.Name;
                 identity.Address = pendingIdentity.Address;
                 _editIdentity.PendingIdentity = null;
             }
