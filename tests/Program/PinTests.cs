@@ -93,7 +93,7 @@ namespace Talvifen.IdentityGuard.ProgramTests
                 program.Type("2580");
                 Assert.True(program.Screen<Otp>().Visible);
                 // What the idle timer does once the session's time is up.
-                program.Form.Invoke(new System.Action(program.Form.ShowTimeoutPinEntry));
+                program.Form.ShowTimeoutPinEntry();
                 for (var attempt = 1; attempt <= 5; attempt++)
                 {
                     program.Type("1111");
