@@ -177,6 +177,7 @@ namespace Talvifen.IdentityGuard.Shared.Controls
             base.OnResize(e);
             // Under Mono a Graphics from CreateGraphics keeps the size the control had when it was
             // made, so it is made again for the new size.
+            _graphics.Dispose();
             _graphics = CreateGraphics();
             InitializeAssets();
         }
