@@ -190,6 +190,13 @@ void *SelectObject(void *hdc, void *font)
     return old;
 }
 
+/* Under Mono a font handle from Font.ToHfont is the Font's own GpFont, which the Font frees, so
+ * there is nothing to delete here. */
+int DeleteObject(void *object)
+{
+    return 1;
+}
+
 int SetTextColor(void *hdc, int color)
 {
     int i = dc(hdc), old = dcs[i].text;

@@ -4,12 +4,14 @@ using System.Drawing;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Windows.Forms;
 using Talvifen.IdentityGuard.Shared.Configuration;
 using Talvifen.IdentityGuard.Shared.Controllers;
 using Talvifen.IdentityGuard.Shared.Extensions;
 using Talvifen.IdentityGuard.Shared.Model;
+using Talvifen.IdentityGuard.Shared.Security;
 using Talvifen.IdentityGuard.Shared.Utils;
 using Talvifen.Locale;
 using Xunit;
@@ -139,6 +141,22 @@ namespace Talvifen.IdentityGuard.Shared.Tests
             Assert.Equal(WebExceptionStatus.TrustFailure, ex.Status);
             Assert.Equal(Resources.HostnameValidationFailed.FormatWith("localhost:" + _server.UntrustedPort),
                          _controller.HandleHostError(uri, ex));
+        }
+
+        [Fact]
+        public void CertificatePolicyAcceptsTheHostsOwnNameButNotALongerHostThatBeginsWithIt()
+        {
+            var dir = Environment.GetEnvironmentVariable("IDP_CERT_DIR");
+            var longer = Path.Combine(dir, "longer-host.crt");
+            var openssl = Process.Start(new ProcessStartInfo("openssl", "req -x509 -newkey rsa:2048 -nodes -days 1 -subj /CN=localhost.example -keyout " +
+                Path.Combine(dir, "longer-host.key") + " -out " + longer) { UseShellExecute = false, RedirectStandardError = true });
+            openssl.StandardError.ReadToEnd();
+            openssl.WaitForExit();
+            var policy = new TalvifenCertificatePolicy();
+            var request = WebRequest.Create("https://localhost:" + _server.TrustedPort + "/config.json");
+
+            Assert.True(policy.CheckValidationResult(null, new X509Certificate(Path.Combine(dir, "server.crt")), request, 0));
+            Assert.False(policy.CheckValidationResult(null, new X509Certificate(longer), request, 0));
         }
     }
 }

@@ -53,6 +53,7 @@ namespace Talvifen.IdentityGuard.ProgramTests
                 // The next start opens the default identity's OTP, and its list keeps the order.
                 program.Restart();
                 Assert.True(program.Screen<Otp>().Visible);
+                Assert.Equal(new System.Drawing.Size(240, 136), program.Screen<FlipClock>().Size);
                 program.Left.PerformClick();
                 Assert.Equal(new[] { "Gamma", "Alpha" }, Rows(program.Screen<IdentityList>()));
             }

@@ -1,9 +1,11 @@
 using System;
+using System.Drawing;
 using System.Text;
 using Talvifen.IdentityGuard.Shared.Extensions;
 using Talvifen.IdentityGuard.Shared.Model;
 using Talvifen.IdentityGuard.Shared.Security;
 using Talvifen.IdentityGuard.Shared.Serialization;
+using Talvifen.IdentityGuard.Shared.Utils;
 using Xunit;
 
 namespace Talvifen.IdentityGuard.ProgramTests
@@ -64,6 +66,23 @@ namespace Talvifen.IdentityGuard.ProgramTests
         public void FromJsonOfTextThatDoesNotParseGivesNull(string text)
         {
             Assert.Null(JsonParser.FromJson(text));
+        }
+
+        [Fact]
+        public void ConfigWithoutALogoAtTheScreensSizeOrSmallerGivesNoLogoUrlAndKeepsTheRest()
+        {
+            var config = new ConfigFile("{\"color\": \"#0066cc\", \"label\": {\"default\": \"Provider\"}, " +
+                                        "\"logo\": {\"default\": {\"medium\": \"https://localhost/logo-medium.png\"}}}");
+
+            Assert.Equal("Provider", config.Label);
+            Assert.Equal("#0066cc", config.Color);
+            Assert.Null(config.LogoUrl);
+        }
+
+        [Fact]
+        public void ShadingAColourWithRedLargestAndMoreBlueThanGreenKeepsItsHue()
+        {
+            Assert.Equal(Color.FromArgb(255, 0, 127).ToArgb(), UIUtils.GetDarkerColor(Color.FromArgb(255, 0, 128), 0f).ToArgb());
         }
 
         [Theory]

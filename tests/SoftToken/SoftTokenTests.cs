@@ -1,6 +1,7 @@
 using System;
 using System.Security.Cryptography;
 using System.Text;
+using System.Threading.Tasks;
 using Talvifen.SoftToken;
 using Xunit;
 
@@ -173,6 +174,18 @@ namespace Talvifen.SoftToken.Tests
             hmac.init(key);
             hmac.update(bytes, 0, bytes.Length);
             return ServerUtils.hexEncode(hmac.doFinal());
+        }
+    }
+
+    public class RandomGeneratorTests
+    {
+        [Fact]
+        public void NextIntWithABoundAboveTwoToTheThirtyReturnsAValueBelowIt()
+        {
+            var draw = Task.Run(() => new RandomGenerator().nextInt(int.MaxValue));
+
+            Assert.True(draw.Wait(TimeSpan.FromSeconds(10)));
+            Assert.InRange(draw.Result, 0, int.MaxValue - 1);
         }
     }
 }

@@ -45,7 +45,8 @@ namespace Talvifen.SoftToken
                 // Build a mask covering all significant bits of n - 1.
                 // LOOP INVARIANT: (mask >= n - 1) &&
                 //	for i in [1, 32]: (mask & (1<<(32-i))) == 0 || (1<<(32-i))-1 >= n - 1
-                int scoot = 1;
+                // A long, so it can pass a bound above 2^30 without overflowing.
+                long scoot = 1;
 
                 // Example: n = 10 gives mask 15 (binary 1111), the smallest all-ones value that is
                 // at least n - 1.

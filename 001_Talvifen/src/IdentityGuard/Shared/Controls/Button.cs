@@ -86,10 +86,10 @@ namespace Talvifen.IdentityGuard.Shared.Controls
         private void DrawText(PaintEventArgs e)
         {
             DimensionSet dimensions = DimensionSet.Current;
-            SolidBrush textBrush = new SolidBrush(Selected ? Color.White : Color.Black);
             Rectangle drawRect = new Rectangle(0, 0, Width, Height);
 
           
+            using (SolidBrush textBrush = new SolidBrush(Selected ? Color.White : Color.Black))
             using (StringFormat stringFormat = new StringFormat())
             {
                 stringFormat.Alignment = StringAlignment.Center;

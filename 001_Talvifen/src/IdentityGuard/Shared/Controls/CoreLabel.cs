@@ -30,12 +30,15 @@ namespace Talvifen.IdentityGuard.Shared.Controls {
             CoreDll.SetBkColor(hdc, BackColor.ToWin32());
             
             CoreDll.SetTextColor(hdc, ForeColor.ToWin32());
-            var oldFont = CoreDll.SelectObject(hdc, this.Font.ToHfont());
+            var font = this.Font.ToHfont();
+            var oldFont = CoreDll.SelectObject(hdc, font);
 
             CoreDll.DrawText(hdc, this.Text, Text.Length, ref rect, options);
             
-            // The previous font is selected back into the device context before it is released.
+            // The previous font is selected back into the device context before it is released,
+            // and the font made for this paint is deleted.
             CoreDll.SelectObject(hdc, oldFont);
+            CoreDll.DeleteObject(font);
             e.Graphics.ReleaseHdc(hdc);
         }
     }

@@ -38,7 +38,7 @@ namespace Talvifen.IdentityGuard.Shared.Controls
 
         private IContainer components;
 
-        private static Graphics _graphics;
+        private Graphics _graphics;
 
         private string _otp;
 
@@ -65,6 +65,7 @@ namespace Talvifen.IdentityGuard.Shared.Controls
             if (disposing && this.components != null)
             {
                 ((IDisposable)this.components).Dispose();
+                _graphics.Dispose();
             }
             base.Dispose(disposing);
         }
@@ -77,8 +78,8 @@ namespace Talvifen.IdentityGuard.Shared.Controls
 
         public FlipClock()
         {
-            // All drawing uses this shared surface instead of the paint event's, so updates can
-            // draw outside a paint cycle. It must exist before PrePaint runs below.
+            // All drawing uses this clock's own surface instead of the paint event's, so updates
+            // can draw outside a paint cycle. It must exist before PrePaint runs below.
             _graphics = CreateGraphics();
             
             InitializeComponent();
@@ -97,8 +98,12 @@ namespace Talvifen.IdentityGuard.Shared.Controls
 
         private void InitializeAssets()
         {
-            // Assets are static and shared by every instance. They reload only when
-            // DimensionSet.Current is a different object.
+            // Every instance takes the size of the current set. Assets are static and shared by
+            // every instance. They reload only when DimensionSet.Current is a different object.
+            DimensionSet current = DimensionSet.Current;
+            int backgroundProgressHeight = current.FlipClockBackgroundHeight + current.FlipClockProgressBarHeight + current.FlipClockProgressBarOffsetY;
+            Size = new Size(current.FlipClockBackgroundWidth, backgroundProgressHeight);
+
             if (FlipClock._lastDimSet != null && FlipClock._lastDimSet == DimensionSet.Current)
                 return;
 
@@ -106,9 +111,6 @@ namespace Talvifen.IdentityGuard.Shared.Controls
 
 
             FlipClock._lastDimSet = DimensionSet.Current;
-
-            int backgroundProgressHeight = _lastDimSet.FlipClockBackgroundHeight + _lastDimSet.FlipClockProgressBarHeight + _lastDimSet.FlipClockProgressBarOffsetY;
-            Size = new Size(_lastDimSet.FlipClockBackgroundWidth, backgroundProgressHeight);
 
             _redLed = App.Context.ImageFactory.BitmapFromAlphaPng(imgFactory.GetRedLed());
             _grayLed = App.Context.ImageFactory.BitmapFromAlphaPng(imgFactory.GetGrayLed());
@@ -193,17 +195,17 @@ namespace Talvifen.IdentityGuard.Shared.Controls
         }
         #endregion
 
-        private static void DrawBackground()
+        private void DrawBackground()
 		{
 			_graphics.DrawImage(_background, 0, 0);
 		}
 
-        private static void DrawHeaderText()
+        private void DrawHeaderText()
         {
             DimensionSet dims = DimensionSet.Current;
             string header = Resources.FlipClockHeader;
-            SolidBrush brush = new SolidBrush(App.Context.ForeColor);
             int fontSize = dims.FlipClockHeaderFontSize;
+            using (SolidBrush brush = new SolidBrush(App.Context.ForeColor))
             using (Font font = new Font("Nina", fontSize, FontStyle.Bold))
             {
                 // The header fills the top 27% of the background, so a height of 100 gives 27.
@@ -212,13 +214,13 @@ namespace Talvifen.IdentityGuard.Shared.Controls
             }
         }
 
-        private static void DrawFooterText()
+        private void DrawFooterText()
         {
             DimensionSet dims = DimensionSet.Current;
             string footer = Resources.FlipClockFooter;
-            SolidBrush brush = new SolidBrush(App.Context.ForeColor);
             int fontSize = dims.FlipClockFooterFontSize;
 
+            using (SolidBrush brush = new SolidBrush(App.Context.ForeColor))
             using (Font font = new Font("Nina", fontSize, FontStyle.Regular))
             {
                 int x = dims.FlipClockLedOffsetX;
@@ -237,7 +239,7 @@ namespace Talvifen.IdentityGuard.Shared.Controls
             }
         }
 
-        private static void DrawProgressBar()
+        private void DrawProgressBar()
         {
             _graphics.DrawImage(_progressBar, 0, DimensionSet.Current.FlipClockBackgroundHeight);
         }

@@ -13,11 +13,11 @@ namespace Talvifen.IdentityGuard.Shared.Controls
     public class Footer : Control, IPrePaint
     {
         private AlphaPictureBox _logo;
-        private static System.Drawing.Graphics _graphics;
+        private System.Drawing.Graphics _graphics;
         public Footer()
         {
             Initialize();
-            // Created after Initialize; OnPaint replaces it with the paint event's Graphics.
+            // Created after Initialize; OnPaint draws through the paint event's Graphics instead.
             _graphics = CreateGraphics();
         }
 
@@ -58,8 +58,7 @@ namespace Talvifen.IdentityGuard.Shared.Controls
             base.OnPaint(e);
             // Under Mono a Graphics from CreateGraphics keeps the size the control had when it was
             // made, so painting goes through the paint event's.
-            _graphics = e.Graphics;
-            _logo.DrawImage(_graphics);
+            _logo.DrawImage(e.Graphics);
             DimensionSet dimensions = DimensionSet.Current;
             DrawPoweredByText(dimensions, e);
         }
@@ -67,14 +66,16 @@ namespace Talvifen.IdentityGuard.Shared.Controls
         private void DrawPoweredByText(DimensionSet set, PaintEventArgs e)
         {
             string value = Resources.PoweredBy;
-            SolidBrush brush = new SolidBrush(App.Context.ForeColor);
             Rectangle area = new Rectangle(0, 0, Width, Height);
             // Subtracting the logo width plus 4 keeps the text clear of the logo and its 2 pixel
             // margin.
             area.Width = area.Width - _logo.Size.Width - 4;
             // Far on both axes puts the caption at the bottom right of the reduced area.
-            StringFormat format = new StringFormat { Alignment = StringAlignment.Far, LineAlignment = StringAlignment.Far };
-            _graphics.DrawString(value, Font, brush, area, format);
+            using (SolidBrush brush = new SolidBrush(App.Context.ForeColor))
+            using (StringFormat format = new StringFormat { Alignment = StringAlignment.Far, LineAlignment = StringAlignment.Far })
+            {
+                e.Graphics.DrawString(value, Font, brush, area, format);
+            }
         }
 
         protected override void Dispose(bool disposing)

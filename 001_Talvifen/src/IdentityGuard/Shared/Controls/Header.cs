@@ -84,6 +84,11 @@ namespace Talvifen.IdentityGuard.Shared.Controls
             MiddleTopColor = color;
             MiddleBottomColor = UIUtils.GetDarkerColor(color, 0.025f);
             BottomColor = UIUtils.GetDarkerColor(color, 0.2f);
+            // The pen of the previous scheme is disposed as it is replaced.
+            if (BorderPen != null)
+            {
+                BorderPen.Dispose();
+            }
             BorderPen = new Pen(UIUtils.GetDarkerColor(color, 0.5f));
 
             // Invalidate so the new scheme shows at once, not only on the next paint.
@@ -120,9 +125,10 @@ namespace Talvifen.IdentityGuard.Shared.Controls
             GradientFill.FillTopToBottom(e.Graphics, rect,
                 TopColor, MiddleTopColor, MiddleBottomColor, BottomColor);
 
-            int x = this.Left;
-            int y = this.Bottom - 1;
-            int x2 = this.Right;
+            // The border runs along the last row of the control's own client area.
+            int x = 0;
+            int y = Height - 1;
+            int x2 = Width;
             int y2 = y;
             e.Graphics.DrawLine(BorderPen, x, y, x2, y2);
 
@@ -138,10 +144,10 @@ namespace Talvifen.IdentityGuard.Shared.Controls
         private void DrawText(PaintEventArgs e)
         {
             DimensionSet ds = DimensionSet.Current;
-            SolidBrush shadowBrush = new SolidBrush(BorderPen.Color);
-            SolidBrush textBrush = new SolidBrush(App.Context.ForeColor);
             int fontSize = ds.HeaderFontSize;
 
+            using (SolidBrush shadowBrush = new SolidBrush(BorderPen.Color))
+            using (SolidBrush textBrush = new SolidBrush(App.Context.ForeColor))
             using (Font font = new Font("Nina", fontSize, FontStyle.Bold))
             {
                 Rectangle r = new Rectangle(0, 0, Width, Height);
@@ -174,6 +180,7 @@ namespace Talvifen.IdentityGuard.Shared.Controls
             if (disposing && (components != null))
             {
                 components.Dispose();
+                BorderPen.Dispose();
             }
             base.Dispose(disposing);
         }

@@ -86,7 +86,8 @@ namespace Talvifen.IdentityGuard.Shared.Controls
         {
             if (this._selectedIndex >= 0 && this._selectedIndex < this.Controls.Count)
             {
-                var control = this.Controls[_selectedIndex];
+                // The selection is a position in Items, and Controls holds the items in reverse.
+                var control = this.Controls[this.Controls.Count - this._selectedIndex - 1];
                 control.Focus();
             }
 

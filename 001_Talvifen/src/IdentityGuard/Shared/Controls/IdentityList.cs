@@ -286,7 +286,13 @@ namespace Talvifen.IdentityGuard.Shared.Controls
 
         public void ClearIdentities()
         {
+            // The rows go with their selection, and are disposed as nothing shows them again.
+            foreach (IdentityListItem item in _panel.Controls.OfType<IdentityListItem>().ToList())
+            {
+                item.Dispose();
+            }
             _panel.Controls.Clear();
+            _selectedIndex = -1;
             _panel.Invalidate();
         }
 

@@ -56,9 +56,10 @@ namespace Talvifen.IdentityGuard.Shared.Controls
 
         private void InitializeComponent()
         {
+            components = new Container();
             _panel = new Panel();
             
-            _timer = new Timer();
+            _timer = new Timer(components);
 
             SuspendLayout();
 
@@ -287,7 +288,7 @@ namespace Talvifen.IdentityGuard.Shared.Controls
 
             // Only a tap with no handled move between press and release counts. No time window is
             // checked: the second still tap on the same item raises the double-click. A tap on
-            // another item makes that item the target and resets the count to zero.
+            // another item makes that item the target and counts as its first tap.
             if (_mouseDownPoint == _previousPoint)
             {
                 if (_clickTarget == null)
@@ -299,7 +300,7 @@ namespace Talvifen.IdentityGuard.Shared.Controls
                 }
                 else
                 {
-                    _clicks = 0;
+                    _clicks = 1;
                     _clickTarget = item;
                 }
             }

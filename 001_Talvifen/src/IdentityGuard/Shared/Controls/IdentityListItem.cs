@@ -80,9 +80,11 @@ namespace Talvifen.IdentityGuard.Shared.Controls
 
         private void DrawSeperator()
         {
-            var pen = new Pen(Color.Gray, 1);
             // One-pixel line along the bottom row of pixels.
-            _graphics.DrawLine(pen, 0, Height - 1, Width, Height - 1);
+            using (var pen = new Pen(Color.Gray, 1))
+            {
+                _graphics.DrawLine(pen, 0, Height - 1, Width, Height - 1);
+            }
         }
 
         private void DrawDefaultText(DimensionSet set)
@@ -91,8 +93,7 @@ namespace Talvifen.IdentityGuard.Shared.Controls
 
             var fontSize = set.FooterFontSize;
             var text = Locale.Resources.DefaultIdentityText + " ";
-            var brush = new SolidBrush(IsSelected ? Color.White : App.Context.BackColor);
-
+            using (var brush = new SolidBrush(IsSelected ? Color.White : App.Context.BackColor))
             using (var font = new Font("Nina", fontSize, FontStyle.Italic))
             {
                 // The text is right-aligned with a 10 pixel right margin, and the trailing space
@@ -118,10 +119,10 @@ namespace Talvifen.IdentityGuard.Shared.Controls
 
             var text = Name ?? "";
             
-            var brush = new SolidBrush(IsSelected ? Color.White : Color.Black);
             // Example: a header size of 16 gives 12 points.
             var fontSize = Convert.ToInt32(set.HeaderFontSize * .75F);
 
+            using (var brush = new SolidBrush(IsSelected ? Color.White : Color.Black))
             using (var font = new Font("Nina", fontSize, FontStyle.Bold))
             {
                 var rect = new Rectangle(10, 0, Width - 10, Height);

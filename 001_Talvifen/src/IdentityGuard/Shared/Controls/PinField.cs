@@ -67,6 +67,10 @@ namespace Talvifen.IdentityGuard.Shared.Controls
                                                               r.Y + circleSize + offset,
                                                               circleSize, circleSize));
             }
+
+            p.Dispose();
+            bkbrush.Dispose();
+            brush.Dispose();
         }
 
         protected override void Dispose(bool disposing)

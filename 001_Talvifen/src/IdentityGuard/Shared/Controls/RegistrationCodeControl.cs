@@ -98,12 +98,12 @@ namespace Talvifen.IdentityGuard.Shared.Controls
             _area.DrawImage(_graphics);
 
             using (var brush = new SolidBrush(App.Context.ForeColor))
+            using (var format = new StringFormat
+                                {
+                                    Alignment = StringAlignment.Center,
+                                    LineAlignment = StringAlignment.Center
+                                })
             {
-                var format = new StringFormat
-                             {
-                                 Alignment = StringAlignment.Center,
-                                 LineAlignment = StringAlignment.Center
-                             };
 
                 // The header gets the top 27% of the height and the code gets the rest. At 100 px
                 // high, the header takes 27 px and the code 73 px.
@@ -140,6 +140,7 @@ namespace Talvifen.IdentityGuard.Shared.Controls
             if (disposing && components != null)
             {
                 components.Dispose();
+                _graphics.Dispose();
             }
             base.Dispose(disposing);
         }

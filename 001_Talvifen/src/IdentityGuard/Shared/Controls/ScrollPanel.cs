@@ -129,7 +129,8 @@ namespace Talvifen.IdentityGuard.Shared.Controls
         private void ControlFocusHandler(object sender, EventArgs e)
         {
             var control = sender as Control;
-            var bounds = control.Bounds;
+            // A nested child's bounds are taken up to the panel, then moved by the panel's Top.
+            var bounds = new Rectangle(GetAbsolute(Point.Empty, control, _panel), control.Size);
             bounds.Offset(0, _panel.Top);
             Rectangle rectangle = ClientRectangle;
             if (!rectangle.Contains(bounds))
@@ -172,16 +173,11 @@ namespace Talvifen.IdentityGuard.Shared.Controls
         private void OnClick(MouseEventArgs e, object sender)
         {
             Control controlFromEvent;
-            // Any difference between press and release points, even one pixel, counts as movement;
-            // only an exact match raises ListItemClicked.
+            // Any difference between press and release points, even one pixel, counts as movement
+            // and leaves the selection; only an exact match selects the item and raises
+            // ListItemClicked.
             if (!GetAbsolute(new Point(e.X,e.Y),sender as Control,this).Equals(_mouseDownPoint))
             {
-                controlFromEvent = GetControlFromEvent(sender as Control);
-                if (controlFromEvent == null)
-                {
-                    return;
-                }
-                SelectThis(controlFromEvent);
                 return;
             }
 
@@ -190,6 +186,7 @@ namespace Talvifen.IdentityGuard.Shared.Controls
             {
                 return;
             }
+            SelectThis(controlFromEvent);
             OnListItemClicked(controlFromEvent);
             CalculateSize();
         }
@@ -300,12 +297,12 @@ namespace Talvifen.IdentityGuard.Shared.Controls
             }
             if (CoreDll.GetAsyncKeyState(0x26) != 0)
             {
-                // Key scrolling adds 20 pixels to the last drag step stored in Offset.
-                SetOffset(Offset + 20);
+                // Key scrolling moves 20 pixels a tick, whatever the last drag step was.
+                SetOffset(20);
             }
             if (CoreDll.GetAsyncKeyState(0x28) != 0)
             {
-                SetOffset(Offset - 20);
+                SetOffset(-20);
             }
         }
 
@@ -383,8 +380,9 @@ namespace Talvifen.IdentityGuard.Shared.Controls
 
         private void InitializeComponent()
         {
+            components = new Container();
             _panel = new Panel();
-            _timer = new System.Windows.Forms.Timer();
+            _timer = new System.Windows.Forms.Timer(components);
             SuspendLayout();
             // 
             // _panel

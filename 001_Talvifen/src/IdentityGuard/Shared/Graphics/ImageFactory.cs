@@ -182,7 +182,8 @@ namespace Talvifen.IdentityGuard.Shared.Graphics
             var destRect = new Rectangle(0, 0, image.Width, image.Height);
 
             var graphic = System.Drawing.Graphics.FromImage(image);
-            graphic.FillRectangle(new SolidBrush(Color.FromArgb(rgb,rgb,rgb)), destRect);
+            var brush = new SolidBrush(Color.FromArgb(rgb,rgb,rgb));
+            graphic.FillRectangle(brush, destRect);
             destRect.Height = top.Size.Height;
 
             top.Draw(graphic, destRect);
@@ -197,6 +198,8 @@ namespace Talvifen.IdentityGuard.Shared.Graphics
             destRect.Height = destRect.Height + tray.Size.Height;
 
             tray.Draw(graphic, destRect);
+            brush.Dispose();
+            graphic.Dispose();
 
             return image;
         }
@@ -212,6 +215,7 @@ namespace Talvifen.IdentityGuard.Shared.Graphics
             graphic.DrawImage(top, 0, 0);
             graphic.DrawImage(bottom, 0, top.Height);
             graphic.DrawImage(tray, 0, top.Height + bottom.Height);
+            graphic.Dispose();
             return image;
         }
 
@@ -226,8 +230,11 @@ namespace Talvifen.IdentityGuard.Shared.Graphics
             var destRect = new Rectangle(0, 0, bitmap.Width, bitmap.Height);
 
             var graphics = System.Drawing.Graphics.FromImage(bitmap);
-            graphics.FillRectangle(new SolidBrush(Color.FromArgb(rgb, rgb, rgb)), destRect);
+            var brush = new SolidBrush(Color.FromArgb(rgb, rgb, rgb));
+            graphics.FillRectangle(brush, destRect);
             image.Draw(graphics, destRect);
+            brush.Dispose();
+            graphics.Dispose();
             return bitmap;
         }
 

@@ -164,7 +164,7 @@ namespace Talvifen.IdentityGuard.Shared.Help
             if (item != null)
             {
                 // If 'type' is 'category', mark as category
-                string type = (item["type"] as string) ?? string.Empty;
+                string type = (item.ContainsKey("type") ? item["type"] as string : null) ?? string.Empty;
 
                 // Matching ignores case, so "Category" and "CATEGORY" both count. Any other value,
                 // including an empty one, reaches the throw below.

@@ -100,8 +100,9 @@ namespace Talvifen.IdentityGuard.Shared.Model
 		}
 
 		/// <summary>
-		/// A missing size steps down through xlarge, large, medium and small. Only a non-empty URL
-		/// ending in ".png", in any case, is returned; anything else gives null.
+		/// A missing size steps down through xlarge, large, medium and small, and a missing small
+		/// gives null. Only a non-empty URL ending in ".png", in any case, is returned; anything
+		/// else gives null.
 		/// </summary>
 		private static string GetSizedUrlFor(IDictionary<string, object> dict, String size)
 		{
@@ -119,6 +120,7 @@ namespace Talvifen.IdentityGuard.Shared.Model
 				{
 					return GetSizedUrlFor(dict, "small");
 				}
+				return null;
 			}
 			var url = (string)dict[size];
 			if (!string.IsNullOrEmpty(url) && url.ToLower().EndsWith(".png"))

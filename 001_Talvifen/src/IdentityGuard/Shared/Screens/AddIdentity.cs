@@ -349,15 +349,15 @@ namespace Talvifen.IdentityGuard.Shared.Screens {
         private void FetchIdentityConfig() {
             var originalPointer = Cursor.Current;
 
-            // A new pending identity with a fresh identifier is created on every call, before the
-            // guards below.
-            PendingIdentity = new Identity();
-            PendingIdentity.Identifier = Identity.GenerateIdentifier();
-
             if (_fetchingConfig || !Visible)
                 return;
 
             _fetchingConfig = true;
+
+            // A new pending identity with a fresh identifier is created on every call that gets
+            // past the guard above, so a fetch in progress keeps its own.
+            PendingIdentity = new Identity();
+            PendingIdentity.Identifier = Identity.GenerateIdentifier();
 
             var uri = _controller.CleanAddress(txtAddress);
             if (uri == null) {

@@ -95,8 +95,8 @@ namespace Talvifen.IdentityGuard.Shared.Screens
             if (PendingIdentity == null)
                 return true;
             // A name already in use is accepted only when it matches the current identity's name,
-            // ignoring case. This lets the user keep the identity's own name.
-            if (App.Context.State.IsIdentityNameTaken(PendingIdentity.Name, null) && !PendingIdentity.Name.Equals(Identity.Name,  StringComparison.OrdinalIgnoreCase))
+            // ignoring case. This lets the user keep the identity's own name; a new entry has none.
+            if (App.Context.State.IsIdentityNameTaken(PendingIdentity.Name, null) && (Identity == null || !PendingIdentity.Name.Equals(Identity.Name,  StringComparison.OrdinalIgnoreCase)))
             {
                 MessageBox.Show(Locale.Resources.IdentityNameTaken);
                 return false;
@@ -120,10 +120,12 @@ namespace Talvifen.IdentityGuard.Shared.Screens
         }
 
         /// <summary>
-        /// Requires Identity to be non-null.
+        /// Copies Identity; a new entry, with no Identity, starts from an empty one.
         /// </summary>
         private Identity CreatePendingIdentity()
         {
+            if (Identity == null)
+                return new Identity();
             return new Identity
             {
                 Logo = Identity.Logo,

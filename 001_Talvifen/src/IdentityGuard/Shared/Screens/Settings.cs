@@ -411,6 +411,11 @@ namespace Talvifen.IdentityGuard.Shared.Screens
         {
             int height = set.IdentityImageHeight;
 
+            // The old rows are disposed before they are cleared away, as nothing shows them again.
+            foreach (Control row in pnlIdentities.Controls.Cast<Control>().ToList())
+            {
+                row.Dispose();
+            }
             pnlIdentities.Controls.Clear();
             pnlIdentities.Height = 0;
 

@@ -8,7 +8,8 @@ namespace Talvifen.IdentityGuard.Shared.Security
 {
     /// <summary>
     /// Accepts a certificate only if the platform reports no problem, the current time falls within
-    /// its validity period, and its subject contains CN= followed by the request host.
+    /// its validity period, and one part of its subject is exactly CN= followed by the request
+    /// host.
     /// </summary>
     public sealed class TalvifenCertificatePolicy : ICertificatePolicy
     {
@@ -40,7 +41,8 @@ namespace Talvifen.IdentityGuard.Shared.Security
                 string certificateName = x509Cert.GetName();
                 string serverName = request.RequestUri.Host;
 
-                bool foundCn = certificateName.Contains("CN=" + serverName);
+                // Compared part by part, so a name that only begins with the host does not match.
+                bool foundCn = Array.Exists(certificateName.Split(','), part => part.Trim() == "CN=" + serverName);
 
                 return foundCn;
 

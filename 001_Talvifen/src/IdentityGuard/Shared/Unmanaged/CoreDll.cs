@@ -188,6 +188,9 @@ namespace Talvifen.IdentityGuard.Shared.Unmanaged
         public static extern IntPtr SelectObject(IntPtr hDC, IntPtr hObject);
 
         [DllImport("coredll.dll")]
+        public static extern bool DeleteObject(IntPtr hObject);
+
+        [DllImport("coredll.dll")]
         public static extern int DrawText(IntPtr hdc, string lpStr, int nCount,
             ref Rect lpRect, int wFormat);
 

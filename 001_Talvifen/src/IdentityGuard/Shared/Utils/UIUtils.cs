@@ -58,7 +58,8 @@ namespace Talvifen.IdentityGuard.Shared.Utils
 
 
         /// <summary>
-        /// h is in degrees, computed from whichever channel is largest; s and v are in 0..1.
+        /// h is in degrees, 0 up to 360, computed from whichever channel is largest; s and v are in
+        /// 0..1.
         /// </summary>
         private static void RgbToHsv(int r, int g, int b, out float h, out float s, out float v)
         {
@@ -102,6 +103,12 @@ namespace Talvifen.IdentityGuard.Shared.Utils
                 }
 
                 hPrime *= 60;
+                // Red largest with blue above green gives a negative angle, which wraps into
+                // 0..360.
+                if (hPrime < 0)
+                {
+                    hPrime += 360;
+                }
             }
 
             h = hPrime;

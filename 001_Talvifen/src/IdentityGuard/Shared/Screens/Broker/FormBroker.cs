@@ -412,10 +412,8 @@ namespace Talvifen.IdentityGuard.Shared.Screens.Broker
                 return;
             }
             modalStack.RemoveAt(modalStack.Count - 1);
-            // Screens that need an identity are rebuilt from the identity list's current
-            // selection, which is null when nothing is selected.
-            var selectedItem = _identityList.SelectedItem;
-            var selectedIdentity = selectedItem?.Tag as Identity;
+            // Screens that need an identity are shown again with the identity they held, not with
+            // the identity list's selection, which stands on the first row when nothing is chosen.
             if (previous == _identityList)
             {
                 ShowIdentityList();
@@ -442,19 +440,19 @@ namespace Talvifen.IdentityGuard.Shared.Screens.Broker
             }
             else if (previous == _editIdentity)
             {
-                ShowEditIdentity(selectedIdentity, false, false);
+                ShowEditIdentity(_editIdentity.Identity, false, false);
             }
             else if (previous == _registrationCode)
             {
-                ShowRegistrationCode(selectedIdentity);
+                ShowRegistrationCode(_registrationCode.Identity);
             }
             else if (previous == _otp)
             {
-                ShowOtpScreen(selectedIdentity, true);
+                ShowOtpScreen(_sessionIdentity, true);
             }
             else if (previous == _pinEntry)
             {
-                ShowPinEntry(selectedIdentity, _pinEntry.Mode, _pinEntry.Mode == PinEntryMode.Change);
+                ShowPinEntry(_pinEntry.Identity, _pinEntry.Mode, _pinEntry.Mode == PinEntryMode.Change);
             }
             else if (previous == _lockedOut)
             {
