@@ -18,10 +18,10 @@ namespace Talvifen.IdentityGuard.Client
       // The mutex is named after the assembly's full name and must be created before reading the
       // last error.
       CoreDll.CreateMutex(System.IntPtr.Zero, true, Assembly.GetExecutingAssembly().FullName);
-      // Win32 error 183 means a mutex with this name already exists, so a second launch exits
-      // without opening a window.
-      if (Marshal.GetLastWin32Error() != 183)
-        Application.Run((Form) new FormBroker());
+      // ERROR_ALREADY_EXISTS means a mutex with this name already exists, so a second launch
+      // exits without opening a window.
+      if (Marshal.GetLastWin32Error() != CoreDll.ERROR_ALREADY_EXISTS)
+        Application.Run(new FormBroker());
     }
   }
 }

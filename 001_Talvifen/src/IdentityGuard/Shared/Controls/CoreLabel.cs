@@ -24,7 +24,6 @@ namespace Talvifen.IdentityGuard.Shared.Controls {
         protected override void OnPaint(PaintEventArgs e) {
             //grab the raw device context from the native area, and paint directly to allow true alpha blending
             var hdc = e.Graphics.GetHdc();
-            int options = 0x10; // DT_WORDBREAK
             CoreDll.Rect rect = new CoreDll.Rect(ClientRectangle);
 
             CoreDll.SetBkColor(hdc, BackColor.ToWin32());
@@ -33,7 +32,7 @@ namespace Talvifen.IdentityGuard.Shared.Controls {
             var font = this.Font.ToHfont();
             var oldFont = CoreDll.SelectObject(hdc, font);
 
-            CoreDll.DrawText(hdc, this.Text, Text.Length, ref rect, options);
+            CoreDll.DrawText(hdc, this.Text, Text.Length, ref rect, CoreDll.DT_WORDBREAK);
             
             // The previous font is selected back into the device context before it is released,
             // and the font made for this paint is deleted.

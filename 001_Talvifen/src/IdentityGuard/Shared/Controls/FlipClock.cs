@@ -134,7 +134,7 @@ namespace Talvifen.IdentityGuard.Shared.Controls
 
             // List index equals the digit value 0-9, which DrawDigits uses to pick each image.
             _digits = new List<Bitmap>(10);
-            for (int i = 0; i < FlipClock.OTP_WARN_INTERVAL; i++)
+            for (int i = 0; i < 10; i++)
             {
                 Bitmap digit = App.Context.ImageFactory.BitmapFromAlphaPng(imgFactory.GetFullDigit(i));
                 _digits.Add(digit);

@@ -101,9 +101,9 @@ namespace Talvifen.IdentityGuard.Shared.Controls
 
             switch (e.KeyChar)
             {
-                // TimerTick sends '&' for Up. From the first item this wraps to the last. If no
-                // item is selected, nothing changes.
-                case '&':
+                // TimerTick sends Up. From the first item this wraps to the last. If no item is
+                // selected, nothing changes.
+                case (char)Keys.Up:
                     {
                         var allItems = _panel.Controls.OfType<IdentityListItem>();
                         var items = new List<IdentityListItem>(allItems);
@@ -129,9 +129,9 @@ namespace Talvifen.IdentityGuard.Shared.Controls
                     }
                     break;
 
-                // TimerTick sends '(' for Down. The modulo wraps from the last item to the first.
-                // If no item is selected, nothing changes.
-                case '(':
+                // TimerTick sends Down. The modulo wraps from the last item to the first. If no item
+                // is selected, nothing changes.
+                case (char)Keys.Down:
                     {
                         var allItems = _panel.Controls.OfType<IdentityListItem>();
                         var items = new List<IdentityListItem>(allItems);
@@ -505,8 +505,8 @@ namespace Talvifen.IdentityGuard.Shared.Controls
         {
             if (!Visible) return;
 
-            if (IsKeyPressed(Keys.Up, ref _upKeyState)) OnKeyPress(new KeyPressEventArgs('&'));
-            else if (IsKeyPressed(Keys.Down, ref _downKeyState)) OnKeyPress(new KeyPressEventArgs('('));
+            if (IsKeyPressed(Keys.Up, ref _upKeyState)) OnKeyPress(new KeyPressEventArgs((char)Keys.Up));
+            else if (IsKeyPressed(Keys.Down, ref _downKeyState)) OnKeyPress(new KeyPressEventArgs((char)Keys.Down));
             else if (IsKeyPressed(Keys.Enter, ref _returnKeyState)) OnKeyPress(new KeyPressEventArgs('\r'));
             
             _block = false;

@@ -295,12 +295,12 @@ namespace Talvifen.IdentityGuard.Shared.Controls
             {
                 return;
             }
-            if (CoreDll.GetAsyncKeyState(0x26) != 0)
+            if (CoreDll.GetAsyncKeyState((int)Keys.Up) != 0)
             {
                 // Key scrolling moves 20 pixels a tick, whatever the last drag step was.
                 SetOffset(20);
             }
-            if (CoreDll.GetAsyncKeyState(0x28) != 0)
+            if (CoreDll.GetAsyncKeyState((int)Keys.Down) != 0)
             {
                 SetOffset(-20);
             }

@@ -422,9 +422,9 @@ namespace Talvifen.IdentityGuard.Shared.Screens
                 case Keys.NumPad9:
                     break;
                 default:
-                    // Key code 229 is passed on unhandled. Any other non-digit key is marked
-                    // handled and rejected.
-                    if ((int)key == 229) return false;
+                    // ProcessKey, which an input method sends while it composes, is passed on
+                    // unhandled. Any other non-digit key is marked handled and rejected.
+                    if (key == Keys.ProcessKey) return false;
                     e.Handled = true;
                     break;
             }

@@ -136,7 +136,7 @@ namespace Talvifen.IdentityGuard.Shared.Screens
             byte[] ocraChallendge = Encoding.UTF8.GetBytes(_unlockChallenge);
 
             // OATH challenge-response algorithm
-            OcraSuite ocraSuite = OcraSuite.ocraSuiteFromSpec("OCRA-1:HOTP-SHA256-8:QN08");
+            OcraSuite ocraSuite = OcraSuite.ocraSuiteFromSpec(OcraSuite.SUITE_SHA256_8_Q8);
 
             bool result = false;
             // Any identity may unlock, and the first match ends the search. With no identities

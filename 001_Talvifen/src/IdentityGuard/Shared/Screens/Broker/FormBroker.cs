@@ -685,19 +685,19 @@ namespace Talvifen.IdentityGuard.Shared.Screens.Broker
             var otp = "00000000";
             if (identity == null)
             {
-                timeRemaining = 30;
+                timeRemaining = FlipClock.OTP_TIME_INTERVAL;
                 return otp;
             }
             var now = DateTime.UtcNow.ToEpochTime();
             var elapsed = now - identity.OtpLastGenerated;
-            const int interval = 30;
+            const int interval = FlipClock.OTP_TIME_INTERVAL;
             // Generates a new code when 30 seconds have passed since the last one, or when force
             // is set. The step is now / 30, so now = 1000062 gives step 33335.
             if (elapsed >= interval || force)
             {
                 var step = now / interval;
                 otp = Talvifen.SoftToken.OneTimePasswordAlgorithm.generateTOTP(Talvifen.SoftToken.OneTimePasswordAlgorithm.HMAC_ALG_SHA256, identity.OtpSecret, step, identity.OtpDigits);
-                timeRemaining = 30;
+                timeRemaining = interval;
                 identity.OtpLastGenerated = now;
                 // OtpLastGenerated is persisted on a background thread so the once-a-second tick
                 // is not held up by the save. Elapsed time is measured from this saved value,
@@ -731,7 +731,7 @@ namespace Talvifen.IdentityGuard.Shared.Screens.Broker
             {
                 try
                 {
-                    var timeRemaining = 30;
+                    int timeRemaining;
                     var otp = GetCurrentOtp(identity, out timeRemaining, false);
                     _otp.UpdateOtp(otp, timeRemaining, false);
                 }
@@ -745,14 +745,14 @@ namespace Talvifen.IdentityGuard.Shared.Screens.Broker
                     var timeElapsed = DateTime.UtcNow.ToEpochTime() - identity.OtpLastGenerated;
                     // Once the countdown reaches 0 or below, the tick forces a new code instead of
                     // only moving the clock.
-                    var timeRemaining = (int) (30 - timeElapsed);
+                    var timeRemaining = (int) (FlipClock.OTP_TIME_INTERVAL - timeElapsed);
                     if (timeRemaining > 0)
                     {
                         _otp.UpdateTime(timeRemaining, true);
                     }
                     else
                     {
-                        var updatedTime = 30;
+                        int updatedTime;
                         var otp = GetCurrentOtp(identity, out updatedTime, true);
                         _otp.UpdateOtp(otp, updatedTime, true);
                     }
