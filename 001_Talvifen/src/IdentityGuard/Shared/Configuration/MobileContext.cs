@@ -16,11 +16,6 @@ namespace Talvifen.IdentityGuard.Shared.Configuration
     using Drawing = System.Drawing;
 
     using System.Text;
-    using Talvifen.IdentityGuard.Shared.Model;
-    using Talvifen.IdentityGuard.Shared.Serialization;
-    using Talvifen.IdentityGuard.Shared.Graphics;
-    using Talvifen.IdentityGuard.Shared.Utils;
-    using Talvifen.IdentityGuard.Shared.Security;
     using Talvifen.IdentityGuard.Shared.Help;
 
     /// <summary>

@@ -64,7 +64,7 @@ namespace Talvifen.IdentityGuard.Shared.Controls
         {
             if (disposing && this.components != null)
             {
-                ((IDisposable)this.components).Dispose();
+                this.components.Dispose();
                 _graphics.Dispose();
             }
             base.Dispose(disposing);

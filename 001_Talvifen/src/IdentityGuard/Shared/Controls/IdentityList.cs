@@ -195,11 +195,6 @@ namespace Talvifen.IdentityGuard.Shared.Controls
                 item.Selected += _itemSelected;
                 item.Activated += _itemActivated;
 
-                int count = _panel.Controls.Count;
-
-                Control last = (count > 0) ? _panel.Controls[count - 1] : null;
-                int index = (null != last) ? last.Bottom : 0;
-
                 _panel.Controls.Add(item);
                 // At child index 0 the new item takes the highest number, which is the new count.
                 _panel.Controls.SetChildIndex(item, 0);

@@ -238,7 +238,7 @@ namespace Talvifen.IdentityGuard.Shared.Controls
         /// </summary>
         private IdentityListItem GetListItemFromEvent(Control sender)
         {
-            while (sender == this || sender == _panel) return null;
+            if (sender == this || sender == _panel) return null;
 
             while (sender.Parent != _panel) sender = sender.Parent;
 

@@ -108,7 +108,6 @@ namespace Talvifen.IdentityGuard.Shared.Controls
                 // The header gets the top 27% of the height and the code gets the rest. At 100 px
                 // high, the header takes 27 px and the code 73 px.
                 var headerSectionHeight = (int)(Height * 0.27);
-                var regcodeSectionHeight = headerSectionHeight;
 
                 #region Header
 
@@ -125,7 +124,7 @@ namespace Talvifen.IdentityGuard.Shared.Controls
                 using (var regcode = new Font("Nina", set.RegistrationCodeFontSize, FontStyle.Bold))
                 {
                     // A null Code draws the fixed placeholder instead.
-                    _graphics.DrawString(Code ?? "00000-00000", regcode, brush, new Rectangle(0, regcodeSectionHeight, Width, Height - regcodeSectionHeight), format);
+                    _graphics.DrawString(Code ?? "00000-00000", regcode, brush, new Rectangle(0, headerSectionHeight, Width, Height - headerSectionHeight), format);
                 }
                 #endregion
             }

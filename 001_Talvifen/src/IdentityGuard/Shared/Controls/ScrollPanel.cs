@@ -72,9 +72,9 @@ namespace Talvifen.IdentityGuard.Shared.Controls
             base.OnResize(e);
             _panel.Location = ClientRectangle.Location;
             _panel.Width = ClientSize.Width;
-            foreach (var control in _panel.Controls)
+            foreach (Control control in _panel.Controls)
             {
-                ((Control)control).Width = _panel.ClientSize.Width;
+                control.Width = _panel.ClientSize.Width;
             }
         }
 
@@ -234,12 +234,11 @@ namespace Talvifen.IdentityGuard.Shared.Controls
             // Places items in Controls order, each directly below the previous one, e.g. heights
             // 30 and 50 give tops 0 and 30 and a panel height of 80.
             var top = 0;
-            foreach (var control in _panel.Controls)
+            foreach (Control control in _panel.Controls)
             {
-                var temp = (Control) control;
-                temp.Location = new Point(0, top);
-                temp.Width = _panel.ClientSize.Width;
-                top += temp.Height;
+                control.Location = new Point(0, top);
+                control.Width = _panel.ClientSize.Width;
+                top += control.Height;
             }
             _panel.Height = top;
         }

@@ -139,7 +139,7 @@ namespace Talvifen.IdentityGuard.Shared.Graphics
         private AlphaImage BuildDigit(int topValue, int bottomValue)
         {
             Func<Triplet<int, int, AlphaImage>> GetDigit =
-                () => _digitCache.SingleOrDefault(((Triplet<int, int, AlphaImage> t) => t.First == topValue && t.Second == bottomValue));
+                () => _digitCache.SingleOrDefault(t => t.First == topValue && t.Second == bottomValue);
 
             var digit = GetDigit();
 

@@ -102,13 +102,13 @@ namespace Talvifen.IdentityGuard.Shared.Screens {
 
             // Enter moves through address, name and serial in that order.
             txtAddress.KeyDown += (s, e) => { 
-                if(e.KeyCode == Keys.Enter || e.KeyCode == Keys.Enter)
+                if(e.KeyCode == Keys.Enter)
                     txtName.Focus();
             };
             txtAddress.TextChanged += (s, e) => EnableOrDisableDone();
             txtAddress.LostFocus += TxtAddressLostFocus;
             txtName.KeyDown += (s, e) => {
-                if (e.KeyCode == Keys.Enter || e.KeyCode == Keys.Enter)
+                if (e.KeyCode == Keys.Enter)
                     txtSerial.Focus();
             };
             txtName.TextChanged += (s, e) => EnableOrDisableDone();

@@ -194,12 +194,12 @@ namespace Talvifen.IdentityGuard.Shared.Screens
             // Boxes are square at 15% of the control width, with 8% gaps. Box i starts at 8%·(i+1)
             // + 15%·i. For a width of 200: 30-pixel boxes at 16, 62, 108 and 154, ending at 184
             // and leaving a 16-pixel right margin.
-            int pinBoxWidth = (int)((float)Width * 0.15);
+            int pinBoxWidth = (int)(Width * 0.15);
             int lastPinBoxEnd = lblPinEntry.Bottom + 10;
 
             for (int i = 0; i < _pinFields.Count; i++)
             {
-                int pinBoxLeft = (int)((float)Width * .08 * (i + 1) + pinBoxWidth * i);
+                int pinBoxLeft = (int)(Width * .08 * (i + 1) + pinBoxWidth * i);
                 _pinFields[i].Location = new Point(pinBoxLeft, lastPinBoxEnd);
                 _pinFields[i].Size = new Size(pinBoxWidth, pinBoxWidth);
             }
@@ -325,7 +325,6 @@ namespace Talvifen.IdentityGuard.Shared.Screens
             if (!Visible) return;
             
             string pin = txtPin.Text;
-            int pinEntry = Convert.ToInt32(pin);
 
             switch (_mode)
             {

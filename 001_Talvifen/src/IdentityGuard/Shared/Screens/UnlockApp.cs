@@ -20,8 +20,6 @@ namespace Talvifen.IdentityGuard.Shared.Screens
     using Talvifen.IdentityGuard.Shared;
     using Talvifen.IdentityGuard.Shared.Screens.Base;
 
-    using Talvifen.IdentityGuard.Shared.Controls;
-
     /// <summary>
     /// Lock screen that shows a random numeric challenge. It raises ChallengeValid when the typed
     /// response matches the OCRA response of any stored identity.

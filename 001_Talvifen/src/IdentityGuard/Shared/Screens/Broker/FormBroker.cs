@@ -500,7 +500,7 @@ namespace Talvifen.IdentityGuard.Shared.Screens.Broker
                 {
                     _components.Dispose();
                 }
-                catch (ObjectDisposedException e) { /*Windows Mobile Quirk*/ }
+                catch (ObjectDisposedException) { /*Windows Mobile Quirk*/ }
             }
             base.Dispose(disposing);
         }
@@ -549,7 +549,7 @@ namespace Talvifen.IdentityGuard.Shared.Screens.Broker
                 DisposeOtpTimer();
                 DisposeTimeoutTimer();
             }
-            catch (ObjectDisposedException e1){}
+            catch (ObjectDisposedException){}
             finally 
             {
                 lock (this)
@@ -735,7 +735,7 @@ namespace Talvifen.IdentityGuard.Shared.Screens.Broker
                     var otp = GetCurrentOtp(identity, out timeRemaining, false);
                     _otp.UpdateOtp(otp, timeRemaining, false);
                 }
-                catch (ObjectDisposedException ex) { }
+                catch (ObjectDisposedException) { }
             });
             _otpTimer = new System.Threading.Timer(o =>
             {
@@ -757,7 +757,7 @@ namespace Talvifen.IdentityGuard.Shared.Screens.Broker
                         _otp.UpdateOtp(otp, updatedTime, true);
                     }
                 }
-                catch (ObjectDisposedException ex) { }
+                catch (ObjectDisposedException) { }
             }, null, 0, 1000);
         }
 
@@ -865,7 +865,7 @@ namespace Talvifen.IdentityGuard.Shared.Screens.Broker
                     fs.Close();
                 }
             }
-            catch (Exception e1){}
+            catch (Exception){}
         }
 
 
@@ -2041,8 +2041,7 @@ namespace Talvifen.IdentityGuard.Shared.Screens.Broker
             var max = _identityList.Items.Count;
             for (int i = 0; i < _identityList.Items.Count; i++)
             {
-                var i1 = i;
-                ((Identity) _identityList.Items[i].Tag).Position = max - i1 - 1;
+                ((Identity) _identityList.Items[i].Tag).Position = max - i - 1;
             }
             // The saved list follows the positions, so the next start shows the same order.
             App.Context.State.Identities.Sort((a, b) => a.Position.CompareTo(b.Position));
