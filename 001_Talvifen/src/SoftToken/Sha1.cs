@@ -189,7 +189,7 @@ namespace Talvifen.SoftToken
         private static readonly uint K0 = 0x5a827999;         // Integer(Floor(Sqrt(2) * 2^30))
         private static readonly uint K1 = 0x6ed9eba1;         // Integer(Floor(Sqrt(3) * 2^30))
         private static readonly uint K2 = 0x8f1bbcdc;         // Integer(Floor(Sqrt(5) * 2^30))
-        private static readonly uint K3 = unchecked((uint)0xca62c1d6);        // Integer(Floor(Sqrt(10) * 2^30))
+        private static readonly uint K3 = 0xca62c1d6;        // Integer(Floor(Sqrt(10) * 2^30))
 
         /// <summary>
         /// One 80-step compression of the 64 bytes at offset into h. w holds 16 words and is reused
