@@ -170,8 +170,8 @@ namespace Talvifen.IdentityGuard.Shared.Configuration
                 using (var fs = File.OpenWrite(path))
                 {
                     fs.Position = 0;
-                    byte[] rawXml = Encoding.UTF8.GetBytes(input);
-                    byte[] encrypted = SecureStorage.Encrypt(rawXml);
+                    byte[] rawJson = Encoding.UTF8.GetBytes(input);
+                    byte[] encrypted = SecureStorage.Encrypt(rawJson);
                     using (var writer = new BinaryWriter(fs))
                     {
                         writer.Write(encrypted);

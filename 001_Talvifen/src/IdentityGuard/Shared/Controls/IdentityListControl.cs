@@ -113,15 +113,15 @@ namespace Talvifen.IdentityGuard.Shared.Controls
                             {
                                 if (i > 0)
                                 {
-                                    var next = items[i - 1];
-                                    SelectThis(next);
-                                    ScrollToControl(next);
+                                    var previous = items[i - 1];
+                                    SelectThis(previous);
+                                    ScrollToControl(previous);
                                 }
                                 else
                                 {
-                                    var first = items[items.Count - 1];  
-                                    SelectThis(first);
-                                    ScrollToControl(first);
+                                    var last = items[items.Count - 1];  
+                                    SelectThis(last);
+                                    ScrollToControl(last);
                                 }
                                 return;
                             }

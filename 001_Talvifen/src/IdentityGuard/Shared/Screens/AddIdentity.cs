@@ -328,10 +328,10 @@ namespace Talvifen.IdentityGuard.Shared.Screens {
 
             if (!IsValid) return false;
 
-            string activationCode2 = string.Empty;
-            ret = ValidateSerialNumber(out serialNumber, true) && ValidateActivationCode(out activationCode2, true);
+            string activationCodeText = string.Empty;
+            ret = ValidateSerialNumber(out serialNumber, true) && ValidateActivationCode(out activationCodeText, true);
             if (ret) {
-                activationCode = ActivationCodeDecoder.decodeActivationCode(activationCode2);
+                activationCode = ActivationCodeDecoder.decodeActivationCode(activationCodeText);
                 // The check code is derived from serial and code and then verified, so a valid
                 // serial paired with a valid code from another token is rejected.
                 checkCode = ActivationCodeDecoder.generateCheckCode(serialNumber, activationCode);

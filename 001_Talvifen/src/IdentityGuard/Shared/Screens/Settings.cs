@@ -425,7 +425,7 @@ namespace Talvifen.IdentityGuard.Shared.Screens
             {
                 // Only identities with a logo get an image; others get a row with a null logo.
                 AlphaImage logo = identity.Logo != null ? App.Context.ImageFactory.GetIdentityLogoImage(identity) : null;
-                var tb = new IdentityListItem
+                var listItem = new IdentityListItem
                              {
                                  Tag = identity,
                                  IdentityLogo = logo,
@@ -441,18 +441,18 @@ namespace Talvifen.IdentityGuard.Shared.Screens
 
                 if (identity.Equals(App.Context.State.DefaultIdentity))
                 {
-                    tb.DefaultChangedTo(true);
+                    listItem.DefaultChangedTo(true);
                 }
                 else
                 {
-                    tb.DefaultChangedTo(false);
+                    listItem.DefaultChangedTo(false);
                 }
 
-                tb.Activated += _itemActivated;
+                listItem.Activated += _itemActivated;
 
-                pnlIdentities.Controls.Add(tb);
+                pnlIdentities.Controls.Add(listItem);
 
-                y += tb.Height;
+                y += listItem.Height;
             }
 
             pnlIdentities.Invalidate();
